@@ -1,4 +1,4 @@
-// Does the host's part: fills its caches, loads the plug-in and hands it one event per name given.
+// The host's part: fill the caches, load the plug-in, hand it one event per name given.
 using System;
 using SelraNia.Common.Core;
 using SelraNia.Common.Entities;
@@ -13,7 +13,6 @@ user.Delegates.Add(new User { EntityID = 3, UserType = UserTypesEnum.SystemUser 
 user.Delegates.Add(new Principal { EntityID = 4, PrincipalType = PrincipalTypeEnum.Group });
 PrincipalCache.Principals[1] = user;
 DocCache.Docs[100] = new Doc();
-DocCache.Docs[100].Rights[1] = new DocRight { AccessRight = DocRightsEnum.Author };
 
 PollingPlugin plugin = new PollingPlugin();
 plugin.LoadPlugin();
