@@ -94,12 +94,12 @@ namespace SelraNia.Plugins.Polling
         /// The first argument receives the entry. The second is the principal the event was raised
         /// for; it is the same user for direct entries. Groups and non-web users never get entries.
         /// </summary>
-        private void AddEntry(Principal principal, Principal delegat, long entityID, DistributionEntityTypeEnum entityType, DistributionEventTypeEnum eventType)
+        private void AddEntry(Principal recipient, Principal eventPrincipal, long entityID, DistributionEntityTypeEnum entityType, DistributionEventTypeEnum eventType)
         {
-            if (principal.PrincipalType == PrincipalTypeEnum.Group)
+            if (recipient.PrincipalType == PrincipalTypeEnum.Group)
                 return;
 
-            User user = (User)principal;
+            User user = (User)recipient;
             if (user.UserType != UserTypesEnum.WebUser)
                 return;
 
@@ -107,19 +107,19 @@ namespace SelraNia.Plugins.Polling
             // the event's principal is a web-client, non-virtual user.
             if (!GlobalSettings.ServerSettings["SelraNia.Server"].AsBool("AddUpdatesToWebUsers", true))
             {
-                User delegatUser = delegat as User;
-                if (delegatUser.UserClient != ClientType.Web || delegatUser.IsVirtual)
+                User eventUser = eventPrincipal as User;
+                if (eventUser.UserClient != ClientType.Web || eventUser.IsVirtual)
                     return;
             }
 
-            string message = PollingLogic.FormatQueueLogMessage(true, principal.EntityID, delegat.EntityID, entityID, entityType, eventType);
+            string message = PollingLogic.FormatQueueLogMessage(true, recipient.EntityID, eventPrincipal.EntityID, entityID, entityType, eventType);
             ServerDebug.Log(DebugFlags.PollerQueue, message);
 
             // A failed insert is logged here rather than thrown, so the remaining delegates are
             // still processed.
             try
             {
-                PollingCommands.AddEntry(principal.EntityID, delegat.EntityID, entityID, entityType, eventType);
+                PollingCommands.AddEntry(recipient.EntityID, eventPrincipal.EntityID, entityID, entityType, eventType);
             }
             catch (Exception e)
             {
