@@ -98,20 +98,20 @@ namespace SelraNia.Server.Logic
 {
     public static class PollingLogic
     {
-        public static string FormatQueueLogMessage(bool add, long principalID, long delegateID, long entityID, DistributionEntityTypeEnum entityType, DistributionEventTypeEnum eventType) =>
-            $"{(add ? "Queue" : "Dequeue")} {eventType} of {entityType} {entityID} for principal {principalID} (event of {delegateID})";
+        public static string FormatQueueLogMessage(bool add, long principalID, long eventPrincipalID, long entityID, DistributionEntityTypeEnum entityType, DistributionEventTypeEnum eventType) =>
+            $"{(add ? "Queue" : "Dequeue")} {eventType} of {entityType} {entityID} for principal {principalID} (event of {eventPrincipalID})";
     }
 }
 
 namespace SelraNia.Server.Data
 {
-    public record PollingEntry(long PrincipalID, long DelegateID, long EntityID, DistributionEntityTypeEnum EntityType, DistributionEventTypeEnum EventType);
+    public record PollingEntry(long PrincipalID, long EventPrincipalID, long EntityID, DistributionEntityTypeEnum EntityType, DistributionEventTypeEnum EventType);
 
     public static class PollingCommands
     {
         public static readonly List<PollingEntry> Entries = new();
-        public static void AddEntry(long principalID, long delegateID, long entityID, DistributionEntityTypeEnum entityType, DistributionEventTypeEnum eventType) =>
-            Entries.Add(new PollingEntry(principalID, delegateID, entityID, entityType, eventType));
+        public static void AddEntry(long principalID, long eventPrincipalID, long entityID, DistributionEntityTypeEnum entityType, DistributionEventTypeEnum eventType) =>
+            Entries.Add(new PollingEntry(principalID, eventPrincipalID, entityID, entityType, eventType));
     }
 }
 

@@ -35,7 +35,7 @@ public class PollingPluginTests
     string Raise(DistributionEventTypeEnum eventType, DistributionEntityTypeEnum entityType = DistributionEntityTypeEnum.Document, long docID = 10, long userID = 1)
     {
         plugin.Distribute(new DistributionEventArgs { PrincipalID = userID, EntityID = docID, EntityType = entityType, EventType = eventType });
-        return string.Join(" ", PollingCommands.Entries.Select(e => $"{e.PrincipalID}:{e.DelegateID}:{e.EventType}"));
+        return string.Join(" ", PollingCommands.Entries.Select(e => $"{e.PrincipalID}:{e.EventPrincipalID}:{e.EventType}"));
     }
 
     [Fact]
